@@ -1,7 +1,5 @@
 namespace TeldaRex.Core.Model;
 
-public enum OverrideMode { None, ForceUnlock, ForceLock }
-
 public sealed class ManualOverride
 {
     public OverrideMode Mode { get; set; } = OverrideMode.None;
