@@ -22,7 +22,7 @@ public class AccessStateTests
             Override = { Mode = OverrideMode.ForceLock, UntilUtc = DateTime.UtcNow.AddMinutes(-1) },
             GamesOverride = { Mode = OverrideMode.ForceUnlock },
         };
-        state.RollOver(DateTime.Now);
+        state.RollOver(new DateTime(2026, 12, 16, 8, 0, 0, DateTimeKind.Local));
         Assert.Equal(OverrideMode.None, state.Override.Mode);
         Assert.Null(state.Override.UntilUtc);
         Assert.Equal(OverrideMode.ForceUnlock, state.GamesOverride.Mode);
