@@ -91,8 +91,7 @@ public static class ScheduleEngine
             var plan = policy.PlanFor(now.DayOfWeek);
             // Windows are minutes since local midnight. Start is inclusive and end is exclusive.
             int nowMin = (int)now.TimeOfDay.TotalMinutes;
-            bool inside = IsInsideAnyWindow(plan.AllowedWindows, nowMin);
-            if (!inside)
+            if (!IsInsideAnyWindow(plan.AllowedWindows, nowMin))
             {
                 // Покажем, когда следующее окно
                 var next = NextWindowStart(policy, now);
